@@ -1,0 +1,7 @@
+/// <summary>
+/// Internal, so it is not part of the library's public API.
+/// </summary>
+internal interface IFlushable
+{
+    void Flush();
+}
