@@ -1,0 +1,182 @@
+using System;
+using System.Net;
+
+/// <summary>
+/// What came back for one request: the builder fills it through IRestResponseData, and the client
+/// hands it on as an IResponseBase.
+/// </summary>
+public class ResponseWrapper : IRestResponseData, IResponseBase
+{
+    private IRequestSpec request;
+    private string content;
+    private long contentLength;
+    private string contentType;
+    private string contentEncoding;
+    private HttpStatusCode statusCode;
+    private string statusDescription;
+    private byte[] rawBytes;
+    private Uri responseUri;
+    private HeaderCollection headers = new HeaderCollection();
+    private string errorMessage;
+    private Exception exception;
+
+    public void Assign(string s)
+    {
+        this.errorMessage = s;
+    }
+
+    public void Assign(long l)
+    {
+        this.contentLength = l;
+    }
+
+    public void Assign(HttpStatusCode h)
+    {
+        this.statusCode = h;
+    }
+
+    public void Assign(byte[] by)
+    {
+        this.rawBytes = by;
+    }
+
+    public void Assign(Uri u)
+    {
+        this.responseUri = u;
+    }
+
+    public void Assign(HeaderCollection d)
+    {
+        this.headers = d;
+    }
+
+    public void Assign(Exception e)
+    {
+        this.exception = e;
+    }
+
+    public void SetRequest(IRequestSpec request)
+    {
+        this.request = request;
+    }
+
+    public IRequestSpec Request()
+    {
+        return this.request;
+    }
+
+    public void SetContent(string content)
+    {
+        this.content = content;
+    }
+
+    public string Content()
+    {
+        return this.content;
+    }
+
+    public void Content(string s)
+    {
+        this.content = s;
+    }
+
+    public void SetContentLength(long length)
+    {
+        this.contentLength = length;
+    }
+
+    public long ContentLength()
+    {
+        return this.contentLength;
+    }
+
+    public string ContentType()
+    {
+        return this.contentType;
+    }
+
+    public void ContentType(string s)
+    {
+        this.contentType = s;
+    }
+
+    public string ContentEncoding()
+    {
+        return this.contentEncoding;
+    }
+
+    public void ContentEncoding(string s)
+    {
+        this.contentEncoding = s;
+    }
+
+    public void SetStatusCode(HttpStatusCode statusCode)
+    {
+        this.statusCode = statusCode;
+    }
+
+    public HttpStatusCode StatusCode()
+    {
+        return this.statusCode;
+    }
+
+    public string StatusDescription()
+    {
+        return this.statusDescription;
+    }
+
+    public void StatusDescription(string s)
+    {
+        this.statusDescription = s;
+    }
+
+    public void SetRawBytes(byte[] rawBytes)
+    {
+        this.rawBytes = rawBytes;
+    }
+
+    public byte[] RawBytes()
+    {
+        return this.rawBytes;
+    }
+
+    public void SetResponseUri(Uri uri)
+    {
+        this.responseUri = uri;
+    }
+
+    public Uri ResponseUri()
+    {
+        return this.responseUri;
+    }
+
+    public void SetHeaders(HeaderCollection headers)
+    {
+        this.headers = headers;
+    }
+
+    public HeaderCollection Headers()
+    {
+        return this.headers;
+    }
+
+    public string ErrorMessage()
+    {
+        return this.errorMessage;
+    }
+
+    public void ErrorMessage(string message)
+    {
+        this.errorMessage = message;
+    }
+
+    public void SetException(Exception exception)
+    {
+        this.exception = exception;
+    }
+
+    public Exception Exception()
+    {
+        return this.exception;
+    }
+}
