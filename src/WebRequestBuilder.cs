@@ -1,0 +1,298 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
+
+/// <summary>
+/// Sends one request through HttpWebRequest. The Set methods give what goes onto it; the Build
+/// methods send it in the background and call back, the GetResponse methods send it at once.
+/// </summary>
+public class WebRequestBuilder : IWebRequestBuilder
+{
+    private CookieContainer cookies;
+    private ICredentials credentials;
+    private bool allowAutoRedirect = true;
+    private int timeout = 100000;
+    private bool preAuthenticate;
+    private X509CertificateCollection certificates;
+    private int? contentLength;
+    private bool keepAlive = true;
+    private string contentType;
+    private byte[] body;
+    private Uri uri;
+    private IWebProxy proxy = WebRequest.DefaultWebProxy;
+    private Action<Stream> writer;
+    private WebHeaderCollection headers = new WebHeaderCollection();
+
+    public void SetCookies(CookieContainer c)
+    {
+        this.cookies = c;
+    }
+
+    public void SetCredentials(ICredentials i)
+    {
+        this.credentials = i;
+    }
+
+    public void SetAllowAutoRedirect(bool b)
+    {
+        this.allowAutoRedirect = b;
+    }
+
+    public void SetTimeout(int i)
+    {
+        this.timeout = i;
+    }
+
+    public void SetPreAuthenticate(bool b)
+    {
+        this.preAuthenticate = b;
+    }
+
+    public void SetClientCertificates(X509CertificateCollection x)
+    {
+        this.certificates = x;
+    }
+
+    public void SetContentLength(int? i)
+    {
+        this.contentLength = i;
+    }
+
+    public void SetKeepAlive(bool b)
+    {
+        this.keepAlive = b;
+    }
+
+    public void SetContentType(string s)
+    {
+        this.contentType = s;
+    }
+
+    public void SetBody(byte[] by)
+    {
+        this.body = by;
+    }
+
+    public void SetUri(Uri u)
+    {
+        this.uri = u;
+    }
+
+    public void SetProxy(IWebProxy i)
+    {
+        this.proxy = i;
+    }
+
+    /// <summary>
+    /// The request's headers, the user agent among them.
+    /// </summary>
+    public void SetHeaders(WebHeaderCollection headers)
+    {
+        this.headers = headers;
+    }
+
+    /// <summary>
+    /// Sets a writer that is handed the response stream in place of reading it into the content.
+    /// </summary>
+    public void BuildRequest(Action<Stream> aa)
+    {
+        this.writer = aa;
+    }
+
+    /// <summary>
+    /// Sends GET.
+    /// </summary>
+    public HttpWebRequest BuildRequest(Action<ResponseWrapper> d)
+    {
+        return this.BuildNamedRequest(d, "GET");
+    }
+
+    /// <summary>
+    /// Sends POST with the body.
+    /// </summary>
+    public HttpWebRequest BuildRequestWithBody(Action<ResponseWrapper> d)
+    {
+        return this.BuildNamedRequestWithBody(d, "POST");
+    }
+
+    /// <summary>
+    /// Sends PUT with the body.
+    /// </summary>
+    public HttpWebRequest BuildRequestStream(Action<ResponseWrapper> callback)
+    {
+        return this.BuildNamedRequestWithBody(callback, "PUT");
+    }
+
+    /// <summary>
+    /// Sends DELETE.
+    /// </summary>
+    public HttpWebRequest BuildRequestAsync(Action<ResponseWrapper> d)
+    {
+        return this.BuildNamedRequest(d, "DELETE");
+    }
+
+    /// <summary>
+    /// Sends HEAD.
+    /// </summary>
+    public HttpWebRequest BuildRequestWithHeaders(Action<ResponseWrapper> callback)
+    {
+        return this.BuildNamedRequest(callback, "HEAD");
+    }
+
+    /// <summary>
+    /// Sends OPTIONS.
+    /// </summary>
+    public HttpWebRequest BuildRequestWithCookies(Action<ResponseWrapper> callback)
+    {
+        return this.BuildNamedRequest(callback, "OPTIONS");
+    }
+
+    /// <summary>
+    /// Sends PATCH with the body.
+    /// </summary>
+    public HttpWebRequest BuildRequestWithAuth(Action<ResponseWrapper> callback)
+    {
+        return this.BuildNamedRequestWithBody(callback, "PATCH");
+    }
+
+    public HttpWebRequest BuildNamedRequest(Action<ResponseWrapper> d, string s)
+    {
+        return this.Send(s, false, d);
+    }
+
+    public HttpWebRequest BuildNamedRequestWithBody(Action<ResponseWrapper> d, string s)
+    {
+        return this.Send(s, true, d);
+    }
+
+    /// <summary>
+    /// Sends GET.
+    /// </summary>
+    public ResponseWrapper GetResponse()
+    {
+        return this.Read(this.Create("GET"), false);
+    }
+
+    /// <summary>
+    /// Sends DELETE.
+    /// </summary>
+    public ResponseWrapper GetResponseAsync()
+    {
+        return this.Read(this.Create("DELETE"), false);
+    }
+
+    /// <summary>
+    /// Sends PUT with the body.
+    /// </summary>
+    public ResponseWrapper GetResponseStream()
+    {
+        return this.Read(this.Create("PUT"), true);
+    }
+
+    /// <summary>
+    /// Sends POST with the body.
+    /// </summary>
+    public ResponseWrapper GetResponseBody()
+    {
+        return this.Read(this.Create("POST"), true);
+    }
+
+    private HttpWebRequest Send(string method, bool withBody, Action<ResponseWrapper> callback)
+    {
+        HttpWebRequest request = this.Create(method);
+        Task.Run(() => callback(this.Read(request, withBody)));
+        return request;
+    }
+
+    private HttpWebRequest Create(string method)
+    {
+        HttpWebRequest request = WebRequest.CreateHttp(this.uri);
+        request.Method = method;
+        request.Headers = this.headers;
+        request.CookieContainer = this.cookies;
+        request.Credentials = this.credentials;
+        request.AllowAutoRedirect = this.allowAutoRedirect;
+        request.Timeout = this.timeout;
+        request.PreAuthenticate = this.preAuthenticate;
+        request.KeepAlive = this.keepAlive;
+        request.Proxy = this.proxy;
+        if (this.certificates != null)
+        {
+            request.ClientCertificates = this.certificates;
+        }
+        return request;
+    }
+
+    /// <summary>
+    /// Sends the request and reads what comes back. An error status is read like any other; a
+    /// failure with no response gives the error message and the exception.
+    /// </summary>
+    private ResponseWrapper Read(HttpWebRequest request, bool withBody)
+    {
+        ResponseWrapper response = new ResponseWrapper();
+        try
+        {
+            if (withBody)
+            {
+                byte[] body = this.body ?? new byte[0];
+                request.ContentType = this.contentType;
+                request.ContentLength = this.contentLength ?? body.Length;
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(body, 0, body.Length);
+                }
+            }
+            using (HttpWebResponse http = (HttpWebResponse)request.GetResponseAsync().GetAwaiter().GetResult())
+            {
+                this.Fill(response, http);
+            }
+        }
+        catch (WebException e) when (e.Response != null)
+        {
+            using (HttpWebResponse http = (HttpWebResponse)e.Response)
+            {
+                this.Fill(response, http);
+            }
+        }
+        catch (Exception e)
+        {
+            response.Assign(e.Message);
+            response.Assign(e);
+        }
+        return response;
+    }
+
+    private void Fill(ResponseWrapper response, HttpWebResponse http)
+    {
+        response.Assign(http.StatusCode);
+        response.StatusDescription(http.StatusDescription);
+        response.ContentType(http.ContentType);
+        response.ContentEncoding(http.ContentEncoding);
+        response.Assign(http.ResponseUri);
+        HeaderCollection headers = new HeaderCollection();
+        foreach (string name in http.Headers.AllKeys)
+        {
+            headers[name] = http.Headers[name];
+        }
+        response.Assign(headers);
+        using (Stream stream = http.GetResponseStream())
+        {
+            if (this.writer != null)
+            {
+                this.writer(stream);
+                response.Assign(http.ContentLength);
+                return;
+            }
+            MemoryStream memory = new MemoryStream();
+            stream.CopyTo(memory);
+            byte[] bytes = memory.ToArray();
+            response.Assign(bytes);
+            response.Assign((long)bytes.Length);
+            string charset = http.CharacterSet;
+            response.Content((string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetString(bytes));
+        }
+    }
+}
