@@ -121,62 +121,91 @@ public class ApiClient : IApiClient
 
     public RequestHandle ExecuteCallback<T>(IRequestSpec request, Action<ITypedResponse<T>, RequestHandle> callback)
     {
-        throw new NotImplementedException();
+        return this.Send(request, null, false, (response, handle) => callback(Typed<T>(response), handle));
     }
 
     public ITypedResponse<T> ExecuteRawAsyncBasic<T>(IRequestSpec request) where T : new()
     {
-        throw new NotImplementedException();
+        return Typed<T>(this.SendAsync(request, null, false, CancellationToken.None).Result);
     }
 
     public RequestHandle ExecuteTypedWithName<T>(IRequestSpec request, Action<ITypedResponse<T>, RequestHandle> callback, string method)
     {
-        throw new NotImplementedException();
+        return this.Send(request, method, false, (response, handle) => callback(Typed<T>(response), handle));
     }
 
     public RequestHandle ExecuteTypedWithKey<T>(IRequestSpec request, Action<ITypedResponse<T>, RequestHandle> callback, string method)
     {
-        throw new NotImplementedException();
+        return this.Send(request, method, true, (response, handle) => callback(Typed<T>(response), handle));
     }
 
     public ITypedResponse<T> ExecuteGeneric<T>(IRequestSpec request, string method) where T : new()
     {
-        throw new NotImplementedException();
+        return Typed<T>(this.SendAsync(request, method, false, CancellationToken.None).Result);
     }
 
     public ITypedResponse<T> ExecuteGenericWithKey<T>(IRequestSpec request, string method) where T : new()
     {
-        throw new NotImplementedException();
+        return Typed<T>(this.SendAsync(request, method, true, CancellationToken.None).Result);
     }
 
     public Task<ITypedResponse<T>> ExecuteTaskAsyncWithToken<T>(IRequestSpec request, CancellationToken token)
     {
-        throw new NotImplementedException();
+        return this.TypedAsync<T>(request, token);
     }
 
     public Task<ITypedResponse<T>> ExecuteTaskAsync<T>(IRequestSpec request)
     {
-        throw new NotImplementedException();
+        return this.TypedAsync<T>(request, CancellationToken.None);
     }
 
     public Task<ITypedResponse<T>> ExecuteAsync<T>(IRequestSpec request)
     {
-        throw new NotImplementedException();
+        return this.TypedAsync<T>(request, CancellationToken.None);
     }
 
     public Task<ITypedResponse<T>> ExecuteAsyncWithToken<T>(IRequestSpec request, CancellationToken token)
     {
-        throw new NotImplementedException();
+        return this.TypedAsync<T>(request, token);
     }
 
     public Task<ITypedResponse<T>> ExecuteAsyncBasic<T>(IRequestSpec request)
     {
-        throw new NotImplementedException();
+        return this.TypedAsync<T>(request, CancellationToken.None);
     }
 
     public Task<ITypedResponse<T>> ExecuteAsyncBasicWithToken<T>(IRequestSpec request, CancellationToken token)
     {
-        throw new NotImplementedException();
+        return this.TypedAsync<T>(request, token);
+    }
+
+    private async Task<ITypedResponse<T>> TypedAsync<T>(IRequestSpec request, CancellationToken token)
+    {
+        return Typed<T>(await this.SendAsync(request, null, false, token));
+    }
+
+    /// <summary>
+    /// The response with its data deserialized by its content type. Content that doesn't parse
+    /// leaves the data at its default, and the error on the response.
+    /// </summary>
+    private static ITypedResponse<T> Typed<T>(IResponseBase response)
+    {
+        TypedResponse<T> typed = new TypedResponse<T>((ResponseWrapper)response);
+        string type = (response.ContentType() ?? "").Split(';')[0].Trim().ToLowerInvariant();
+        IDeserializer deserializer = type == "application/json" ? new JsonDeserializer() : type == "application/xml" || type == "text/xml" ? new XmlDeserializer() : null;
+        try
+        {
+            if (deserializer != null)
+            {
+                typed.SetData(deserializer.Deserialize<T>(typed));
+            }
+        }
+        catch (Exception e)
+        {
+            typed.ErrorMessage(e.Message);
+            typed.SetException(e);
+        }
+        return typed;
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 
 public static partial class CaseVariants
 {
@@ -22,6 +23,22 @@ public static partial class CaseVariants
         yield return StripSeparators(text).ToLower(culture);
         yield return JoinWords(text);
         yield return JoinWords(ToTitleCase(text, culture));
+    }
+
+    /// <summary>
+    /// The property whose name, without regard to case, is one of the variants of a data name.
+    /// </summary>
+    internal static PropertyInfo FindProperty(Type type, string name)
+    {
+        foreach (string variant in GetCaseVariants(name, CultureInfo.InvariantCulture))
+        {
+            PropertyInfo property = type.GetProperty(variant, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            if (property != null)
+            {
+                return property;
+            }
+        }
+        return null;
     }
 
     private static readonly char[] separators = { ' ', '_', '-' };

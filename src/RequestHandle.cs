@@ -8,11 +8,6 @@ public class RequestHandle
 {
     private HttpWebRequest request;
 
-    public HttpWebRequest Request()
-    {
-        return this.request;
-    }
-
     public void Request(HttpWebRequest request)
     {
         this.request = request;

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Reflection;
 
 /// <summary>
 /// What came back for one request: the builder fills it through IRestResponseData, and the client
@@ -19,6 +20,21 @@ public class ResponseWrapper : IRestResponseData, IResponseBase
     private HeaderCollection headers = new HeaderCollection();
     private string errorMessage;
     private Exception exception;
+
+    public ResponseWrapper()
+    {
+    }
+
+    /// <summary>
+    /// A copy of another response, for the typed response that derives from this one.
+    /// </summary>
+    protected ResponseWrapper(ResponseWrapper source)
+    {
+        foreach (FieldInfo field in typeof(ResponseWrapper).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+        {
+            field.SetValue(this, field.GetValue(source));
+        }
+    }
 
     public void Assign(string s)
     {

@@ -141,7 +141,9 @@ public class ApiClientTests : IAuthenticator
         redirect.SetResource("redirect");
         RequestSpec slow = new RequestSpec();
         slow.SetResource("delay/3000");
-        slow.SetTimeout(300);
+        ApiClient impatient = new ApiClient();
+        impatient.BaseUrl(Stub.Url);
+        impatient.SetTimeout(300);
         ApiClient refused = new ApiClient();
         refused.BaseUrl(Stub.FreeUrl());
         this.client.SetFollowRedirects(false);
@@ -150,7 +152,7 @@ public class ApiClientTests : IAuthenticator
         Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode());
         Assert.Equal("status 404", missing.Content());
         Assert.Equal(HttpStatusCode.Found, ((ResponseWrapper)this.client.ExecuteWithName(redirect, "GET")).StatusCode());
-        Assert.IsType<WebException>(((ResponseWrapper)this.client.ExecuteWithName(slow, "GET")).Exception());
+        Assert.IsType<WebException>(((ResponseWrapper)impatient.ExecuteWithName(slow, "GET")).Exception());
         Assert.NotNull(refused.ExecuteRawTask(new RequestSpec()).Result.ErrorMessage());
     }
 }

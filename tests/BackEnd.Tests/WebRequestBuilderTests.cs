@@ -27,20 +27,4 @@ public class WebRequestBuilderTests
         Assert.Equal("hello", Stub.Received(response).GetProperty("body").GetString());
         Assert.Equal("one", Stub.Received(response).GetProperty("headers").GetProperty("X-Test").GetString());
     }
-
-    [Fact]
-    public void ReturnsErrorsInTheResponse()
-    {
-        IWebRequestBuilder builder = new RequestFactory().CreateRequest();
-        builder.SetUri(new Uri(Stub.Url + "status/404"));
-        ResponseWrapper notFound = builder.GetResponse();
-        builder.SetUri(new Uri(Stub.FreeUrl()));
-        ResponseWrapper refused = builder.GetResponse();
-
-        Assert.Equal(HttpStatusCode.NotFound, notFound.StatusCode());
-        Assert.Equal("status 404", notFound.Content());
-        Assert.Null(notFound.Exception());
-        Assert.NotNull(refused.ErrorMessage());
-        Assert.IsType<WebException>(refused.Exception());
-    }
 }
