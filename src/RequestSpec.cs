@@ -197,7 +197,7 @@ public class RequestSpec : IRequestSpec
     /// </summary>
     public IRequestSpec AddBody(object body)
     {
-        string text = body as string;
+        string text = body.ToString();
         if (!this.serialized && this.dataFormat == DataFormat.Json)
         {
             text = JsonSerializer.Serialize(body, body.GetType());

@@ -173,7 +173,7 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// </summary>
     public ResponseWrapper GetResponse()
     {
-        return this.Read(this.Create("GET"), false);
+        return this.Read(this.Create("GET"), false).Result;
     }
 
     /// <summary>
@@ -181,7 +181,7 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// </summary>
     public ResponseWrapper GetResponseAsync()
     {
-        return this.Read(this.Create("DELETE"), false);
+        return this.Read(this.Create("DELETE"), false).Result;
     }
 
     /// <summary>
@@ -189,7 +189,7 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// </summary>
     public ResponseWrapper GetResponseStream()
     {
-        return this.Read(this.Create("PUT"), true);
+        return this.Read(this.Create("PUT"), true).Result;
     }
 
     /// <summary>
@@ -197,13 +197,13 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// </summary>
     public ResponseWrapper GetResponseBody()
     {
-        return this.Read(this.Create("POST"), true);
+        return this.Read(this.Create("POST"), true).Result;
     }
 
     private HttpWebRequest Send(string method, bool withBody, Action<ResponseWrapper> callback)
     {
         HttpWebRequest request = this.Create(method);
-        Task.Run(() => callback(this.Read(request, withBody)));
+        this.Read(request, withBody).ContinueWith(task => callback(task.Result));
         return request;
     }
 
@@ -230,7 +230,7 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// Sends the request and reads what comes back. An error status is read like any other; a
     /// failure with no response gives the error message and the exception.
     /// </summary>
-    private ResponseWrapper Read(HttpWebRequest request, bool withBody)
+    private async Task<ResponseWrapper> Read(HttpWebRequest request, bool withBody)
     {
         ResponseWrapper response = new ResponseWrapper();
         try
@@ -240,12 +240,12 @@ public class WebRequestBuilder : IWebRequestBuilder
                 byte[] body = this.body ?? new byte[0];
                 request.ContentType = this.contentType;
                 request.ContentLength = this.contentLength ?? body.Length;
-                using (Stream stream = request.GetRequestStream())
+                using (Stream stream = await request.GetRequestStreamAsync())
                 {
                     stream.Write(body, 0, body.Length);
                 }
             }
-            using (HttpWebResponse http = (HttpWebResponse)request.GetResponseAsync().GetAwaiter().GetResult())
+            using (HttpWebResponse http = (HttpWebResponse)await request.GetResponseAsync())
             {
                 this.Fill(response, http);
             }

@@ -40,7 +40,7 @@ public static class EchoServer
         return listener;
     }
 
-    private static void Answer(HttpListenerContext context)
+    private static async Task Answer(HttpListenerContext context)
     {
         HttpListenerRequest request = context.Request;
         HttpListenerResponse response = context.Response;
@@ -49,7 +49,7 @@ public static class EchoServer
         request.InputStream.CopyTo(body);
         if (path[0] == "delay")
         {
-            Thread.Sleep(int.Parse(path[1]));
+            await Task.Delay(int.Parse(path[1]));
             path[0] = "";
         }
         byte[] answer = body.ToArray();
