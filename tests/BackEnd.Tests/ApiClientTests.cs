@@ -17,7 +17,7 @@ public class ApiClientTests : IAuthenticator
         this.client.BaseUrl(Stub.Url);
     }
 
-    public void Authenticate(IApiClient client, IRequestSpec request)
+    void IAuthenticator.Authenticate(IApiClient client, IRequestSpec request)
     {
         request.AddHeader("Authorization", "Bearer token");
     }
