@@ -43,7 +43,7 @@ public abstract class DeserializerBase : IDeserializer
     {
         string text = this.Text(node);
         type = Nullable.GetUnderlyingType(type) ?? type;
-        if (text == null || (text.Length == 0 && type != typeof(string)))
+        if (text == null || (text.Length == 0 && type.IsValueType))
         {
             return null;
         }

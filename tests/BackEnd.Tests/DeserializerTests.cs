@@ -46,7 +46,7 @@ public class DeserializerTests
     public void FillsObjectsFromJsonAndXml()
     {
         RequestSpec json = this.Echo(DataFormat.Json, "{\"first_name\":\"Ada\",\"born\":\"2026-12-13\",\"age\":null,\"home\":{\"city\":\"Turin\"},\"tags\":[\"a\",\"b\"]}");
-        RequestSpec xml = this.Echo(DataFormat.Xml, "<person age=\"36\"><first-name>Ada</first-name><home><City>Turin</City></home><tags><tag>a</tag><tag>b</tag></tags></person>");
+        RequestSpec xml = this.Echo(DataFormat.Xml, "<person age=\"36\"><first-name>Ada</first-name><home city=\"Turin\"/><tags><tag>a</tag><tag>b</tag></tags></person>");
         RequestSpec dated = this.Echo(DataFormat.Json, "{\"Born\":\"13/12/2026\"}");
         TaskCompletionSource<ITypedResponse<Person>> done = new TaskCompletionSource<ITypedResponse<Person>>();
         JsonDeserializer formatted = new JsonDeserializer();
