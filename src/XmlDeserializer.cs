@@ -14,6 +14,10 @@ public class XmlDeserializer : DeserializerBase
     protected override object Root(string content, string rootElement)
     {
         XElement root = XDocument.Parse(content).Root;
+        if (rootElement == null)
+        {
+            return root;
+        }
         foreach (XElement element in root.DescendantsAndSelf())
         {
             if (this.InNamespace(element) && element.Name.LocalName == rootElement)
