@@ -137,6 +137,10 @@ internal sealed class Inflater
                 this.tables = DeflateTables.atx(literalCodes, distanceCodes);
                 this.endOfBlock = false;
             }
+            else
+            {
+                throw new InvalidDataException("Invalid block type.");
+            }
             this.blockEnd = this.reader.BytesConsumed;
             return true;
         }
@@ -471,8 +475,8 @@ internal sealed class Inflater
         /// </summary>
         internal void ReadRaw(byte[] data, int offset, int count)
         {
-            int read = this.stream.Read(data, offset, count);
-            this.BytesConsumed += read << 3;
+            this.stream.ReadExactly(data, offset, count);
+            this.BytesConsumed += count << 3;
         }
     }
 
