@@ -7,14 +7,14 @@ internal static class DeflateTables
     /// <summary>
     /// The order in which the code-length code lengths arrive.
     /// </summary>
-    internal static readonly int[] ato = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
+    internal static readonly int[] CodeLengthOrder = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
     /// <summary>
     /// Base distance and extra bits of each distance code.
     /// </summary>
-    internal static readonly int[] atr = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
+    internal static readonly int[] DistanceBase = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
 
-    internal static readonly int[] ats = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
+    internal static readonly int[] DistanceExtra = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
 
     private static readonly int[] lengthBase = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258 };
 
@@ -23,12 +23,12 @@ internal static class DeflateTables
     /// <summary>
     /// The fixed tables.
     /// </summary>
-    internal static readonly HuffmanTables atn = atx(atv(FixedLengths(288, 143, 255, 279)), atv(FixedLengths(32, -1, -1, -1)));
+    internal static readonly HuffmanTables Fixed = BuildTables(FromLengths(FixedLengths(288, 143, 255, 279)), FromLengths(FixedLengths(32, -1, -1, -1)));
 
     /// <summary>
     /// Base length and extra bits of a length symbol, 257 to 285.
     /// </summary>
-    internal static void aua(int symbol, out int baseLength, out int extraBits)
+    internal static void GetLength(int symbol, out int baseLength, out int extraBits)
     {
         baseLength = lengthBase[symbol - 257];
         extraBits = lengthExtra[symbol - 257];
@@ -38,7 +38,7 @@ internal static class DeflateTables
     /// Gives each entry with a length its canonical code: shorter codes first, and within one
     /// length in the order of the symbols.
     /// </summary>
-    internal static void atw(HuffmanEntry[] entries)
+    internal static void AssignCodes(HuffmanEntry[] entries)
     {
         int[] count = new int[16];
         foreach (HuffmanEntry entry in entries)
@@ -62,14 +62,14 @@ internal static class DeflateTables
         }
     }
 
-    internal static HuffmanEntry[] atv(int[] lengths)
+    internal static HuffmanEntry[] FromLengths(int[] lengths)
     {
         HuffmanEntry[] entries = new HuffmanEntry[lengths.Length];
         for (int i = 0; i < lengths.Length; i++)
         {
             entries[i].Length = lengths[i];
         }
-        atw(entries);
+        AssignCodes(entries);
         return entries;
     }
 
@@ -77,7 +77,7 @@ internal static class DeflateTables
     /// Builds the tree that DecodeSymbol walks: a code's first bit, its most significant, is taken
     /// at the root.
     /// </summary>
-    internal static HuffmanNode aty(HuffmanEntry[] entries)
+    internal static HuffmanNode BuildTree(HuffmanEntry[] entries)
     {
         HuffmanNode root = new HuffmanNode();
         for (int symbol = 0; symbol < entries.Length; symbol++)
@@ -87,27 +87,27 @@ internal static class DeflateTables
             {
                 if (((entries[symbol].Code >> bit) & 1) == 1)
                 {
-                    node = node.aux ?? (node.aux = new HuffmanNode());
+                    node = node.One ?? (node.One = new HuffmanNode());
                 }
                 else
                 {
-                    node = node.auw ?? (node.auw = new HuffmanNode());
+                    node = node.Zero ?? (node.Zero = new HuffmanNode());
                 }
             }
             if (node != root)
             {
-                node.auu = true;
-                node.auv = symbol;
+                node.IsLeaf = true;
+                node.Symbol = symbol;
             }
         }
         return root;
     }
 
-    internal static HuffmanTables atx(HuffmanEntry[] literalCodes, HuffmanEntry[] distanceCodes)
+    internal static HuffmanTables BuildTables(HuffmanEntry[] literalCodes, HuffmanEntry[] distanceCodes)
     {
         HuffmanTables tables = new HuffmanTables();
-        tables.auy = aty(literalCodes);
-        tables.auz = aty(distanceCodes);
+        tables.Literals = BuildTree(literalCodes);
+        tables.Distances = BuildTree(distanceCodes);
         return tables;
     }
 

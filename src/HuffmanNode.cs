@@ -1,14 +1,13 @@
 /// <summary>
-/// A node of a decoding tree: auu marks a leaf and auv is its symbol; auw and aux are the children
-/// for bit 0 and bit 1.
+/// A node of a decoding tree; Zero and One are the children for bit 0 and bit 1.
 /// </summary>
 internal sealed class HuffmanNode
 {
-    public bool auu;
+    public bool IsLeaf;
 
-    public int auv;
+    public int Symbol;
 
-    public HuffmanNode auw;
+    public HuffmanNode Zero;
 
-    public HuffmanNode aux;
+    public HuffmanNode One;
 }

@@ -1,9 +1,9 @@
 /// <summary>
-/// The trees of one block: auy decodes literals and lengths, auz distances.
+/// The trees of one block: one for literals and lengths, one for distances.
 /// </summary>
 internal sealed class HuffmanTables
 {
-    public HuffmanNode auy;
+    public HuffmanNode Literals;
 
-    public HuffmanNode auz;
+    public HuffmanNode Distances;
 }

@@ -125,7 +125,7 @@ internal sealed class Inflater
             else if (this.blockType == FixedBlock)
             {
                 this.storedRemaining = 0;
-                this.tables = DeflateTables.atn;
+                this.tables = DeflateTables.Fixed;
                 this.endOfBlock = false;
             }
             else if (this.blockType == DynamicBlock)
@@ -134,7 +134,7 @@ internal sealed class Inflater
                 HuffmanEntry[] distanceCodes;
                 this.ReadDynamicTables(this.reader, out literalCodes, out distanceCodes);
                 this.storedRemaining = 0;
-                this.tables = DeflateTables.atx(literalCodes, distanceCodes);
+                this.tables = DeflateTables.BuildTables(literalCodes, distanceCodes);
                 this.endOfBlock = false;
             }
             else
@@ -176,7 +176,7 @@ internal sealed class Inflater
                 {
                     do
                     {
-                        int symbol = DecodeSymbol(this.reader, this.tables.auy);
+                        int symbol = DecodeSymbol(this.reader, this.tables.Literals);
                         // endOfBlock stays set, so later calls return 0 for this block instead of
                         // decoding past its end.
                         this.endOfBlock = symbol == EndOfBlockSymbol;
@@ -198,7 +198,7 @@ internal sealed class Inflater
                         }
                         {
                             int length = DecodeLength(this.reader, symbol);
-                            int distance = DecodeDistance(this.reader, this.tables.auz);
+                            int distance = DecodeDistance(this.reader, this.tables.Distances);
                             // The distance must fit both the window and the bytes actually written
                             // so far. For example, after 10 output bytes a distance of 11 is
                             // rejected.
@@ -272,27 +272,26 @@ internal sealed class Inflater
         }
 
         /// <summary>
-        /// Walks the tree one bit at a time, where 1 follows aux and 0 follows auw, until it
-        /// reaches a node whose auu is set, then returns that node's auv. Reaching a null child
-        /// means the bits match no code.
+        /// Walks the tree one bit at a time until it reaches a leaf, then returns its symbol.
+        /// Reaching a null child means the bits match no code.
         /// </summary>
         private static int DecodeSymbol(Inflater.BitReader reader, HuffmanNode node)
         {
-            while (node != null && !node.auu)
+            while (node != null && !node.IsLeaf)
             {
-                node = reader.ReadBits(1) > 0 ? node.aux : node.auw;
+                node = reader.ReadBits(1) > 0 ? node.One : node.Zero;
             }
             if (node == null)
             {
                 throw new InvalidDataException("Invalid Huffman code.");
             }
-            return node.auv;
+            return node.Symbol;
         }
 
         private static int DecodeLength(Inflater.BitReader reader, int symbol)
         {
             int baseLength, extraBits;
-            DeflateTables.aua(symbol, out baseLength, out extraBits);
+            DeflateTables.GetLength(symbol, out baseLength, out extraBits);
             if (extraBits > 0)
             {
                 return baseLength + reader.ReadBits(extraBits);
@@ -304,12 +303,12 @@ internal sealed class Inflater
         {
             int code = DecodeSymbol(reader, tree);
             // The code is checked against both tables so that it cannot index past either one.
-            if (code < 0 || code >= DeflateTables.atr.Length || code >= DeflateTables.ats.Length)
+            if (code < 0 || code >= DeflateTables.DistanceBase.Length || code >= DeflateTables.DistanceExtra.Length)
             {
                 throw new InvalidDataException("Invalid distance code.");
             }
-            int baseDistance = DeflateTables.atr[code];
-            int extraBits = DeflateTables.ats[code];
+            int baseDistance = DeflateTables.DistanceBase[code];
+            int extraBits = DeflateTables.DistanceExtra[code];
             if (extraBits <= 0)
             {
                 return baseDistance;
@@ -325,15 +324,15 @@ internal sealed class Inflater
             int literalCount = reader.ReadBits(5) + 257;
             int distanceCount = reader.ReadBits(5) + 1;
             int codeLengthCount = reader.ReadBits(4) + 4;
-            int[] order = DeflateTables.ato;
+            int[] order = DeflateTables.CodeLengthOrder;
             int[] codeLengths = new int[19];
-            // Code-length lengths arrive in the order given by DeflateTables.ato. Entries that are
+            // Code-length lengths arrive in the order given by DeflateTables.CodeLengthOrder. Entries that are
             // not sent stay 0.
             for (int i = 0; i < codeLengthCount; i++)
             {
                 codeLengths[order[i]] = reader.ReadBits(3);
             }
-            HuffmanNode codeLengthTree = DeflateTables.aty(DeflateTables.atv(codeLengths));
+            HuffmanNode codeLengthTree = DeflateTables.BuildTree(DeflateTables.FromLengths(codeLengths));
             // Literal and distance lengths are decoded as one sequence, so a repeat can run from
             // one set into the other. They are split apart afterwards.
             int[] lengths = ReadCodeLengths(reader, codeLengthTree, literalCount + distanceCount);
@@ -342,13 +341,13 @@ internal sealed class Inflater
             {
                 literalCodes[i].Length = lengths[i];
             }
-            DeflateTables.atw(literalCodes);
+            DeflateTables.AssignCodes(literalCodes);
             distanceCodes = new HuffmanEntry[distanceCount];
             for (int i = 0; i < distanceCount; i++)
             {
                 distanceCodes[i].Length = lengths[i + literalCount];
             }
-            DeflateTables.atw(distanceCodes);
+            DeflateTables.AssignCodes(distanceCodes);
         }
 
         /// <summary>
