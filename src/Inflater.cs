@@ -13,7 +13,7 @@ internal sealed class Inflater
         // The loop ends only when Read returns 0, which happens once the block flagged as final
         // has been fully decoded.
         byte[] buffer = new byte[81920];
-        Inflater.InflaterCore core = new Inflater.InflaterCore(input);
+        InflaterCore core = new InflaterCore(input);
         while (true)
         {
             int read = core.Read(buffer, 0, buffer.Length);
@@ -33,7 +33,7 @@ internal sealed class Inflater
         private const int EndOfBlockSymbol = 256;
         private const int StoredLengthMask = 0xAFCC;
 
-        private Inflater.BitReader reader;
+        private BitReader reader;
         private HuffmanTables tables;
         private bool isFinalBlock;
         private int storedRemaining;
@@ -46,7 +46,7 @@ internal sealed class Inflater
         /// The window's capacity is the upper bound on back-reference distances, as checked in
         /// ReadBlockData.
         /// </summary>
-        private Inflater.OutputWindow window = new Inflater.OutputWindow(32769);
+        private OutputWindow window = new OutputWindow(32769);
         /// <summary>
         /// A blockType of -1 means the next Read must parse a header first. copyDistance and
         /// copyLength keep a back-reference copy that was cut short when the caller's buffer
@@ -57,7 +57,7 @@ internal sealed class Inflater
 
         public InflaterCore(Stream input)
         {
-            this.reader = new Inflater.BitReader(input);
+            this.reader = new BitReader(input);
         }
 
         /// <summary>
@@ -115,8 +115,7 @@ internal sealed class Inflater
                 // current byte are discarded.
                 this.reader.AlignToByte();
                 // The byte count is the 16 bits read XORed with StoredLengthMask.
-                int length = this.reader.ReadBits(16) ^ StoredLengthMask;
-                this.storedRemaining = length;
+                this.storedRemaining = this.reader.ReadBits(16) ^ StoredLengthMask;
                 this.tables = null;
                 // Setting endOfBlock keeps stored blocks out of the symbol branch of
                 // ReadBlockData. A stored block ends when storedRemaining reaches 0.
@@ -184,7 +183,7 @@ internal sealed class Inflater
                         {
                             break;
                         }
-                        if (symbol < 256)
+                        if (symbol < EndOfBlockSymbol)
                         {
                             buffer[offset++] = (byte)symbol;
                             this.window.WriteByte((byte)symbol);
@@ -196,20 +195,18 @@ internal sealed class Inflater
                         {
                             throw new InvalidDataException("Invalid literal/length symbol.");
                         }
+                        int length = DecodeLength(this.reader, symbol);
+                        int distance = DecodeDistance(this.reader, this.tables.Distances);
+                        // The distance must fit both the window and the bytes actually written
+                        // so far. For example, after 10 output bytes a distance of 11 is
+                        // rejected.
+                        if (distance <= 0 || distance > this.window.windowSize || distance > this.window.TotalWritten)
                         {
-                            int length = DecodeLength(this.reader, symbol);
-                            int distance = DecodeDistance(this.reader, this.tables.Distances);
-                            // The distance must fit both the window and the bytes actually written
-                            // so far. For example, after 10 output bytes a distance of 11 is
-                            // rejected.
-                            if (distance <= 0 || distance > this.window.windowSize || distance > this.window.TotalWritten)
-                            {
-                                throw new InvalidDataException("Invalid back-reference distance.");
-                            }
-                            this.copyDistance = distance;
-                            this.copyLength = length;
-                            this.CopyFromWindow(buffer, ref offset, ref count);
+                            throw new InvalidDataException("Invalid back-reference distance.");
                         }
+                        this.copyDistance = distance;
+                        this.copyLength = length;
+                        this.CopyFromWindow(buffer, ref offset, ref count);
                     }
                     while (count > 0);
                 }
@@ -275,7 +272,7 @@ internal sealed class Inflater
         /// Walks the tree one bit at a time until it reaches a leaf, then returns its symbol.
         /// Reaching a null child means the bits match no code.
         /// </summary>
-        private static int DecodeSymbol(Inflater.BitReader reader, HuffmanNode node)
+        private static int DecodeSymbol(BitReader reader, HuffmanNode node)
         {
             while (node != null && !node.IsLeaf)
             {
@@ -288,7 +285,7 @@ internal sealed class Inflater
             return node.Symbol;
         }
 
-        private static int DecodeLength(Inflater.BitReader reader, int symbol)
+        private static int DecodeLength(BitReader reader, int symbol)
         {
             int baseLength, extraBits;
             DeflateTables.GetLength(symbol, out baseLength, out extraBits);
@@ -299,7 +296,7 @@ internal sealed class Inflater
             return baseLength;
         }
 
-        private static int DecodeDistance(Inflater.BitReader reader, HuffmanNode tree)
+        private static int DecodeDistance(BitReader reader, HuffmanNode tree)
         {
             int code = DecodeSymbol(reader, tree);
             // The code is checked against both tables so that it cannot index past either one.
@@ -313,11 +310,10 @@ internal sealed class Inflater
             {
                 return baseDistance;
             }
-            int extra = reader.ReadBits(extraBits);
-            return baseDistance + extra;
+            return baseDistance + reader.ReadBits(extraBits);
         }
 
-        private void ReadDynamicTables(Inflater.BitReader reader, out HuffmanEntry[] literalCodes, out HuffmanEntry[] distanceCodes)
+        private void ReadDynamicTables(BitReader reader, out HuffmanEntry[] literalCodes, out HuffmanEntry[] distanceCodes)
         {
             // These give 257 to 288 literal/length lengths, 1 to 32 distance lengths and 4 to 19
             // code-length lengths.
@@ -355,7 +351,7 @@ internal sealed class Inflater
         /// 10 zeros and 18 gives 11 to 138 zeros. The zero runs rely on the array's default value
         /// of 0.
         /// </summary>
-        private static int[] ReadCodeLengths(Inflater.BitReader reader, HuffmanNode tree, int count)
+        private static int[] ReadCodeLengths(BitReader reader, HuffmanNode tree, int count)
         {
             int[] lengths = new int[count];
             for (int i = 0; i < count; i++)
