@@ -5,57 +5,57 @@ using System.Security.Cryptography.X509Certificates;
 
 public interface IWebRequestBuilder
 {
-    void SetCookies(System.Net.CookieContainer c);
+    void SetCookies(CookieContainer cookies);
 
-    void SetCredentials(System.Net.ICredentials i);
+    void SetCredentials(ICredentials credentials);
 
-    void SetAllowAutoRedirect(bool b);
+    void SetAllowAutoRedirect(bool allowAutoRedirect);
 
-    void SetTimeout(int i);
+    void SetTimeout(int timeout);
 
-    void SetPreAuthenticate(bool b);
+    void SetPreAuthenticate(bool preAuthenticate);
 
-    void SetClientCertificates(X509CertificateCollection x);
+    void SetClientCertificates(X509CertificateCollection certificates);
 
     /// <summary>
     /// A nullable parameter, so null is an accepted value.
     /// </summary>
-    void SetContentLength(int? i);
+    void SetContentLength(int? length);
 
-    void SetKeepAlive(bool b);
+    void SetKeepAlive(bool keepAlive);
 
-    void SetContentType(string s);
+    void SetContentType(string contentType);
 
-    void SetBody(byte[] by);
+    void SetBody(byte[] body);
 
-    void SetUri(System.Uri u);
+    void SetUri(Uri uri);
 
-    void SetProxy(IWebProxy i);
+    void SetProxy(IWebProxy proxy);
 
     /// <summary>
     /// This overload and BuildRequest(Action&lt;ResponseWrapper&gt;) differ only in delegate type.
     /// A lambda with an untyped parameter may not resolve between them.
     /// </summary>
-    void BuildRequest(System.Action<Stream> aa);
+    void BuildRequest(Action<Stream> writer);
 
     /// <summary>
     /// These Build methods take a callback for the ResponseWrapper, and most also return the
     /// HttpWebRequest they build.
     /// </summary>
-    System.Net.HttpWebRequest BuildRequestStream(System.Action<ResponseWrapper> callback);
+    HttpWebRequest BuildRequestStream(Action<ResponseWrapper> callback);
 
-    System.Net.HttpWebRequest BuildRequestWithHeaders(System.Action<ResponseWrapper> callback);
+    HttpWebRequest BuildRequestWithHeaders(Action<ResponseWrapper> callback);
 
-    System.Net.HttpWebRequest BuildRequestWithCookies(System.Action<ResponseWrapper> callback);
+    HttpWebRequest BuildRequestWithCookies(Action<ResponseWrapper> callback);
 
-    System.Net.HttpWebRequest BuildRequestWithAuth(System.Action<ResponseWrapper> callback);
+    HttpWebRequest BuildRequestWithAuth(Action<ResponseWrapper> callback);
 
     /// <summary>
     /// The named variants take an extra string beside the callback.
     /// </summary>
-    System.Net.HttpWebRequest BuildNamedRequest(System.Action<ResponseWrapper> d, string s);
+    HttpWebRequest BuildNamedRequest(Action<ResponseWrapper> callback, string method);
 
-    System.Net.HttpWebRequest BuildNamedRequestWithBody(System.Action<ResponseWrapper> d, string s);
+    HttpWebRequest BuildNamedRequestWithBody(Action<ResponseWrapper> callback, string method);
 
     /// <summary>
     /// Each of these returns a ResponseWrapper directly.
@@ -68,9 +68,9 @@ public interface IWebRequestBuilder
 
     ResponseWrapper GetResponseBody();
 
-    System.Net.HttpWebRequest BuildRequest(System.Action<ResponseWrapper> d);
+    HttpWebRequest BuildRequest(Action<ResponseWrapper> callback);
 
-    System.Net.HttpWebRequest BuildRequestWithBody(System.Action<ResponseWrapper> d);
+    HttpWebRequest BuildRequestWithBody(Action<ResponseWrapper> callback);
 
-    System.Net.HttpWebRequest BuildRequestAsync(System.Action<ResponseWrapper> d);
+    HttpWebRequest BuildRequestAsync(Action<ResponseWrapper> callback);
 }

@@ -26,64 +26,64 @@ public class WebRequestBuilder : IWebRequestBuilder
     private Action<Stream> writer;
     private WebHeaderCollection headers = new WebHeaderCollection();
 
-    public void SetCookies(CookieContainer c)
+    public void SetCookies(CookieContainer cookies)
     {
-        this.cookies = c;
+        this.cookies = cookies;
     }
 
-    public void SetCredentials(ICredentials i)
+    public void SetCredentials(ICredentials credentials)
     {
-        this.credentials = i;
+        this.credentials = credentials;
     }
 
-    public void SetAllowAutoRedirect(bool b)
+    public void SetAllowAutoRedirect(bool allowAutoRedirect)
     {
-        this.allowAutoRedirect = b;
+        this.allowAutoRedirect = allowAutoRedirect;
     }
 
-    public void SetTimeout(int i)
+    public void SetTimeout(int timeout)
     {
-        this.timeout = i;
+        this.timeout = timeout;
     }
 
-    public void SetPreAuthenticate(bool b)
+    public void SetPreAuthenticate(bool preAuthenticate)
     {
-        this.preAuthenticate = b;
+        this.preAuthenticate = preAuthenticate;
     }
 
-    public void SetClientCertificates(X509CertificateCollection x)
+    public void SetClientCertificates(X509CertificateCollection certificates)
     {
-        this.certificates = x;
+        this.certificates = certificates;
     }
 
-    public void SetContentLength(int? i)
+    public void SetContentLength(int? length)
     {
-        this.contentLength = i;
+        this.contentLength = length;
     }
 
-    public void SetKeepAlive(bool b)
+    public void SetKeepAlive(bool keepAlive)
     {
-        this.keepAlive = b;
+        this.keepAlive = keepAlive;
     }
 
-    public void SetContentType(string s)
+    public void SetContentType(string contentType)
     {
-        this.contentType = s;
+        this.contentType = contentType;
     }
 
-    public void SetBody(byte[] by)
+    public void SetBody(byte[] body)
     {
-        this.body = by;
+        this.body = body;
     }
 
-    public void SetUri(Uri u)
+    public void SetUri(Uri uri)
     {
-        this.uri = u;
+        this.uri = uri;
     }
 
-    public void SetProxy(IWebProxy i)
+    public void SetProxy(IWebProxy proxy)
     {
-        this.proxy = i;
+        this.proxy = proxy;
     }
 
     /// <summary>
@@ -97,25 +97,25 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// <summary>
     /// Sets a writer that is handed the response stream in place of reading it into the content.
     /// </summary>
-    public void BuildRequest(Action<Stream> aa)
+    public void BuildRequest(Action<Stream> writer)
     {
-        this.writer = aa;
+        this.writer = writer;
     }
 
     /// <summary>
     /// Sends GET.
     /// </summary>
-    public HttpWebRequest BuildRequest(Action<ResponseWrapper> d)
+    public HttpWebRequest BuildRequest(Action<ResponseWrapper> callback)
     {
-        return this.BuildNamedRequest(d, "GET");
+        return this.BuildNamedRequest(callback, "GET");
     }
 
     /// <summary>
     /// Sends POST with the body.
     /// </summary>
-    public HttpWebRequest BuildRequestWithBody(Action<ResponseWrapper> d)
+    public HttpWebRequest BuildRequestWithBody(Action<ResponseWrapper> callback)
     {
-        return this.BuildNamedRequestWithBody(d, "POST");
+        return this.BuildNamedRequestWithBody(callback, "POST");
     }
 
     /// <summary>
@@ -129,9 +129,9 @@ public class WebRequestBuilder : IWebRequestBuilder
     /// <summary>
     /// Sends DELETE.
     /// </summary>
-    public HttpWebRequest BuildRequestAsync(Action<ResponseWrapper> d)
+    public HttpWebRequest BuildRequestAsync(Action<ResponseWrapper> callback)
     {
-        return this.BuildNamedRequest(d, "DELETE");
+        return this.BuildNamedRequest(callback, "DELETE");
     }
 
     /// <summary>
@@ -158,14 +158,14 @@ public class WebRequestBuilder : IWebRequestBuilder
         return this.BuildNamedRequestWithBody(callback, "PATCH");
     }
 
-    public HttpWebRequest BuildNamedRequest(Action<ResponseWrapper> d, string s)
+    public HttpWebRequest BuildNamedRequest(Action<ResponseWrapper> callback, string method)
     {
-        return this.Send(s, false, d);
+        return this.Send(method, false, callback);
     }
 
-    public HttpWebRequest BuildNamedRequestWithBody(Action<ResponseWrapper> d, string s)
+    public HttpWebRequest BuildNamedRequestWithBody(Action<ResponseWrapper> callback, string method)
     {
-        return this.Send(s, true, d);
+        return this.Send(method, true, callback);
     }
 
     /// <summary>
