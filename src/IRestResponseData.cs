@@ -7,35 +7,35 @@ public interface IRestResponseData
     /// These overloads differ only by argument type, so Assign(null) does not compile because it is
     /// ambiguous.
     /// </summary>
-    void Assign(string s);
+    void Assign(string message);
 
-    void Assign(long l);
+    void Assign(long length);
 
-    void Assign(HttpStatusCode h);
+    void Assign(HttpStatusCode statusCode);
 
-    void Assign(byte[] by);
+    void Assign(byte[] rawBytes);
 
-    void Assign(System.Uri u);
+    void Assign(Uri uri);
 
-    void Assign(HeaderCollection d);
+    void Assign(HeaderCollection headers);
 
-    void Assign(System.Exception e);
+    void Assign(Exception exception);
 
     string Content();
 
-    void Content(string s);
+    void Content(string content);
 
     string ContentEncoding();
 
-    void ContentEncoding(string s);
+    void ContentEncoding(string contentEncoding);
 
     string ContentType();
 
-    void ContentType(string s);
+    void ContentType(string contentType);
 
     string StatusDescription();
 
-    void StatusDescription(string s);
+    void StatusDescription(string description);
 
     string ErrorMessage();
 }

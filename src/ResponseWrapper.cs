@@ -36,39 +36,39 @@ public class ResponseWrapper : IRestResponseData, IResponseBase
         }
     }
 
-    public void Assign(string s)
+    public void Assign(string message)
     {
-        this.errorMessage = s;
+        this.errorMessage = message;
     }
 
-    public void Assign(long l)
+    public void Assign(long length)
     {
-        this.contentLength = l;
+        this.contentLength = length;
     }
 
-    public void Assign(HttpStatusCode h)
+    public void Assign(HttpStatusCode statusCode)
     {
-        this.statusCode = h;
+        this.statusCode = statusCode;
     }
 
-    public void Assign(byte[] by)
+    public void Assign(byte[] rawBytes)
     {
-        this.rawBytes = by;
+        this.rawBytes = rawBytes;
     }
 
-    public void Assign(Uri u)
+    public void Assign(Uri uri)
     {
-        this.responseUri = u;
+        this.responseUri = uri;
     }
 
-    public void Assign(HeaderCollection d)
+    public void Assign(HeaderCollection headers)
     {
-        this.headers = d;
+        this.headers = headers;
     }
 
-    public void Assign(Exception e)
+    public void Assign(Exception exception)
     {
-        this.exception = e;
+        this.exception = exception;
     }
 
     public void SetRequest(IRequestSpec request)
@@ -91,9 +91,9 @@ public class ResponseWrapper : IRestResponseData, IResponseBase
         return this.content;
     }
 
-    public void Content(string s)
+    public void Content(string content)
     {
-        this.content = s;
+        this.content = content;
     }
 
     public void SetContentLength(long length)
@@ -111,9 +111,9 @@ public class ResponseWrapper : IRestResponseData, IResponseBase
         return this.contentType;
     }
 
-    public void ContentType(string s)
+    public void ContentType(string contentType)
     {
-        this.contentType = s;
+        this.contentType = contentType;
     }
 
     public string ContentEncoding()
@@ -121,9 +121,9 @@ public class ResponseWrapper : IRestResponseData, IResponseBase
         return this.contentEncoding;
     }
 
-    public void ContentEncoding(string s)
+    public void ContentEncoding(string contentEncoding)
     {
-        this.contentEncoding = s;
+        this.contentEncoding = contentEncoding;
     }
 
     public void SetStatusCode(HttpStatusCode statusCode)
@@ -141,9 +141,9 @@ public class ResponseWrapper : IRestResponseData, IResponseBase
         return this.statusDescription;
     }
 
-    public void StatusDescription(string s)
+    public void StatusDescription(string description)
     {
-        this.statusDescription = s;
+        this.statusDescription = description;
     }
 
     public void SetRawBytes(byte[] rawBytes)
