@@ -4,17 +4,17 @@ public interface IRequestParameter
 
     string FormatValue(object obj);
 
-    void Value(string s);
+    void Value(string value);
 
     string Name();
 
-    void Name(string s);
+    void Name(string name);
 
     string DataType();
 
-    void DataType(string s);
+    void DataType(string dataType);
 
     string Group();
 
-    void Group(string s);
+    void Group(string group);
 }

@@ -33,9 +33,9 @@ public class RequestParameter : IRequestParameter
         return this.value;
     }
 
-    public void Value(string s)
+    public void Value(string value)
     {
-        this.value = s;
+        this.value = value;
     }
 
     public string Name()
@@ -43,9 +43,9 @@ public class RequestParameter : IRequestParameter
         return this.name;
     }
 
-    public void Name(string s)
+    public void Name(string name)
     {
-        this.name = s;
+        this.name = name;
     }
 
     public string DataType()
@@ -53,9 +53,9 @@ public class RequestParameter : IRequestParameter
         return this.dataType;
     }
 
-    public void DataType(string s)
+    public void DataType(string dataType)
     {
-        this.dataType = s;
+        this.dataType = dataType;
     }
 
     public string Group()
@@ -63,8 +63,8 @@ public class RequestParameter : IRequestParameter
         return this.group;
     }
 
-    public void Group(string s)
+    public void Group(string group)
     {
-        this.group = s;
+        this.group = group;
     }
 }
