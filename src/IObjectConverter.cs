@@ -5,5 +5,5 @@ public interface IObjectConverter
 {
     bool TryConvertValue(object value, out object result);
 
-    object ConvertValue(object value, System.Type type);
+    object ConvertValue(object value, Type type);
 }
