@@ -197,9 +197,8 @@ internal sealed class Inflater
                         }
                         int length = DecodeLength(this.reader, symbol);
                         int distance = DecodeDistance(this.reader, this.tables.Distances);
-                        // The distance must fit both the window and the bytes actually written
-                        // so far. For example, after 10 output bytes a distance of 11 is
-                        // rejected.
+                        // The distance must fit both the window and the bytes actually written so
+                        // far. For example, after 10 output bytes a distance of 11 is rejected.
                         if (distance <= 0 || distance > this.window.windowSize || distance > this.window.TotalWritten)
                         {
                             throw new InvalidDataException("Invalid back-reference distance.");
@@ -322,8 +321,8 @@ internal sealed class Inflater
             int codeLengthCount = reader.ReadBits(4) + 4;
             int[] order = DeflateTables.CodeLengthOrder;
             int[] codeLengths = new int[19];
-            // Code-length lengths arrive in the order given by DeflateTables.CodeLengthOrder. Entries that are
-            // not sent stay 0.
+            // Code-length lengths arrive in the order given by DeflateTables.CodeLengthOrder.
+            // Entries that are not sent stay 0.
             for (int i = 0; i < codeLengthCount; i++)
             {
                 codeLengths[order[i]] = reader.ReadBits(3);
